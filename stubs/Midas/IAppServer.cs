@@ -1,0 +1,17 @@
+// Stand-in for the IAppServer interface of Borland's MIDAS type library (midas.dll),
+// which no package registry serves: only the seven members that KNmMnoat implements.
+namespace Midas
+{
+    using System.Runtime.InteropServices;
+
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, [In] object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(string ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+        object AS_RowRequest(string ProviderName, [In] object Row, int RequestType, ref object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
+    }
+}
