@@ -3,8 +3,11 @@ namespace KNmMnoatBD.Tests
     using System;
     using System.Data;
     using System.IO;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
+    using System.Threading;
+    using System.Threading.Tasks;
     using KNmMnoatBD;
     using Xunit;
 
@@ -51,6 +54,15 @@ namespace KNmMnoatBD.Tests
             string error;
             Assert.Equal(0, kactus.EjecutarSQL(sqlAndArgs, out rows, out error));
             return (object[]) rows;
+        }
+
+        // A value that takes the server's database about a second to work out.
+        private const string Slow = "(WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 3000000) SELECT max(x) FROM c)";
+
+        // Makes the next call of kactus time out long before the server answers.
+        private static void ShortTimeout(KNmMnoat kactus)
+        {
+            ((IContextChannel) typeof(KNmMnoat).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromMilliseconds(100);
         }
 
         private static DataTable Read(object packet)
@@ -108,6 +120,10 @@ namespace KNmMnoatBD.Tests
                 string error;
                 Assert.Equal(1, kactus.EjecutarSQL(new object[] { "SELEC code FROM users" }, out rows, out error));
                 Assert.Contains("syntax error", error);
+
+                ShortTimeout(kactus);
+                Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "INSERT INTO exits (user_code, program) VALUES ('TIMEOUT', " + Slow + ")" }, out rows, out error));
+                Assert.Equal(new object[] { new object[] { 1L } }, Sql(kactus, "SELECT count(*) FROM exits WHERE user_code = 'TIMEOUT'"));
             }
         }
 
@@ -163,6 +179,16 @@ namespace KNmMnoatBD.Tests
                 parameters = "DELTA";
                 appServer.AS_Execute("exits", "DELETE FROM exits WHERE user_code = ?", ref parameters, ref owner);
                 Assert.Equal(1, owner);
+
+                using (KNmMnoat busy = Login("ADMIN", "kactus"))
+                {
+                    Task slow = Task.Run(() => Sql(busy, "SELECT " + Slow));
+                    Thread.Sleep(200);
+                    ShortTimeout(kactus);
+                    Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("exits", packet.ToString(), 0, out errorCount, ref owner));
+                    slow.Wait();
+                }
+                Assert.Equal(new object[] { new object[] { 1L } }, Sql(kactus, "SELECT count(*) FROM exits WHERE user_code = 'DELTA'"));
             }
         }
 

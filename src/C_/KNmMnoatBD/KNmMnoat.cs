@@ -28,6 +28,7 @@ namespace KNmMnoatBD
 
         public object AS_ApplyUpdates(string ProviderName, [In] object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            DateTime started = DateTime.Now;
             try
             {
                 object local = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -51,9 +52,16 @@ namespace KNmMnoatBD
                 }
                 return obj3;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
+                // A timeout before the channel's operation timeout is a connection that was already gone, whose call the
+                // server never had; one that took the whole time may come after the server applied the delta: not sent again.
+                bool mayHaveRun = DateTime.Now - started >= ((IContextChannel)this.com).OperationTimeout;
                 this.InicializaServer();
+                if (mayHaveRun)
+                {
+                    throw new COMException(exception3.GetType().FullName + this.Message);
+                }
                 object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (obj4 == null)
                 {
@@ -473,6 +481,7 @@ namespace KNmMnoatBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            DateTime started = DateTime.Now;
             try
             {
                 object[] pDataIN_wcf = (object[]) pDataIN;
@@ -499,9 +508,15 @@ namespace KNmMnoatBD
                 pDataOUT = pDataOUT_wcf;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
+                // As in AS_ApplyUpdates: after the channel's whole time the server may have run the statement.
+                bool mayHaveRun = DateTime.Now - started >= ((IContextChannel)this.com).OperationTimeout;
                 this.InicializaServer();
+                if (mayHaveRun)
+                {
+                    throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                }
 
                 object[] pDataIN_wcf = (object[])pDataIN;
 
