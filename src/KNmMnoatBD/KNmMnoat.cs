@@ -31,12 +31,12 @@ namespace KNmMnoatBD
             DateTime started = DateTime.Now;
             try
             {
-                object local = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (local == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return local;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -45,12 +45,12 @@ namespace KNmMnoatBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj3;
+                return result;
             }
             catch (TimeoutException exception3)
             {
@@ -62,12 +62,12 @@ namespace KNmMnoatBD
                 {
                     throw new COMException(exception3.GetType().FullName + this.Message);
                 }
-                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj4 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj4;
+                return result;
             }
             catch (Exception exception2)
             {
@@ -85,12 +85,12 @@ namespace KNmMnoatBD
             {
                 Params = "";
             }
-            object[] objArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[]) Params) : new object[] { Params };
+            object[] paramsArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[]) Params) : new object[] { Params };
             try
             {
-                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
-                return obj2;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -99,16 +99,16 @@ namespace KNmMnoatBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
-                return obj4;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object obj5 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
-                return obj5;
+                return result;
             }
             catch (Exception exception2)
             {
@@ -256,12 +256,12 @@ namespace KNmMnoatBD
 
         private object g_data_out;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_serviceName;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_serviceName);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -275,8 +275,8 @@ namespace KNmMnoatBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = valueA;
+            g_serviceName = valueB;
 
             com = new ServiceWrapper<IKNmMnoatWCF>(valueA, valueB).Channel;
         }
