@@ -264,7 +264,7 @@ namespace KNmMnoatBD
             Set_Appserver(g_address, g_serviceName);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
         }
 
         private IKNmMnoatWCF com;
@@ -290,10 +290,9 @@ namespace KNmMnoatBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[]) p_data_in;
                 object[] pDataOUT;
 
-                int result = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int result = this.com.ProgramLogin((object[]) p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return result;
             }
@@ -405,9 +404,8 @@ namespace KNmMnoatBD
         {
             try
             {
-                object[] pPrograma = (object[]) pArrPrograma;
                 object[] pDataOUT_wcf;
-                this.com.BuscarPathProgramaArreglo(pPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_wcf);
+                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_wcf);
                 pDataOUT = pDataOUT_wcf;
             }
             catch (FaultException exception)
@@ -432,9 +430,7 @@ namespace KNmMnoatBD
         {
             try
             {
-                object[] pDataIN_wcf = (object[]) pDataIN;
-                int result = this.com.GenerarRMT(pDataIN_wcf);
-                return result;
+                return this.com.GenerarRMT((object[]) pDataIN);
             }
             catch (FaultException exception)
             {
@@ -458,8 +454,7 @@ namespace KNmMnoatBD
         {
             try
             {
-                object[] pDataIN_wcf = (object[]) pDataIN;
-                this.com.AsignaEmpresa(pDataIN_wcf);
+                this.com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (FaultException exception)
             {
@@ -484,10 +479,8 @@ namespace KNmMnoatBD
             DateTime started = DateTime.Now;
             try
             {
-                object[] pDataIN_wcf = (object[]) pDataIN;
-
                 object[] pDataOUT_wcf;
-                int result = this.com.EjecutarSQL(pDataIN_wcf, out pDataOUT_wcf, out pStError);
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out pDataOUT_wcf, out pStError);
 
                 pDataOUT = pDataOUT_wcf;
                 return result;
@@ -500,10 +493,8 @@ namespace KNmMnoatBD
             {
                 this.InicializaServer();
 
-                object[] pDataIN_wcf = (object[])pDataIN;
-
                 object[] pDataOUT_wcf;
-                int result = this.com.EjecutarSQL(pDataIN_wcf, out pDataOUT_wcf, out pStError);
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out pDataOUT_wcf, out pStError);
 
                 pDataOUT = pDataOUT_wcf;
                 return result;
@@ -518,10 +509,8 @@ namespace KNmMnoatBD
                     throw new COMException(exception3.GetType().FullName + "  " + this.Message);
                 }
 
-                object[] pDataIN_wcf = (object[])pDataIN;
-
                 object[] pDataOUT_wcf;
-                int result = this.com.EjecutarSQL(pDataIN_wcf, out pDataOUT_wcf, out pStError);
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out pDataOUT_wcf, out pStError);
                 pDataOUT = pDataOUT_wcf;
                 return result;
             }
@@ -540,7 +529,7 @@ namespace KNmMnoatBD
                     return;
                 }
 
-                ((ICommunicationObject)(IClientChannel)com).Close();
+                ((IClientChannel)com).Close();
             }
         }
 
